@@ -63,8 +63,8 @@ public class Inventroy : MonoBehaviour
     }
     public void Heal()
     {
-        // Healing applies only at 2 health or more, and no upper limit is enforced.
-        if (Health >= 2)
+        // Heals a wounded player (2 health or less) by one, so health never passes the starting 3.
+        if (Health <= 2)
         {
             Health = Health + 1;
         }

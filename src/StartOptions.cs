@@ -3,6 +3,8 @@ using UnityEngine.SceneManagement;
 
 public class StartOptions : MonoBehaviour
 {
+   public GameObject SettingsPanel;
+
    public void StartLevel(int Kakoi)
    {
        // Kakoi is a build index.
@@ -11,10 +13,12 @@ public class StartOptions : MonoBehaviour
 
    public void OpenSettings()
    {
+       SettingsPanel.SetActive(true);
    }
 
    public void CloseSettings()
    {
+       SettingsPanel.SetActive(false);
    }
 
    public void ExitApp()

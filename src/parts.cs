@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UIElements;
 
 public class parts : MonoBehaviour
 {
@@ -18,16 +17,19 @@ public class parts : MonoBehaviour
         if(Player.isi1)
         {
             itm1.GetComponent<Renderer>().material.color = new Color(0f, 1f, 0f);
+            is1 = true;
             CheckAll();
         }
          else if(Player.isi2)
         {
             itm2.GetComponent<Renderer>().material.color = new Color(0f, 1f, 0f);
+            is2 = true;
             CheckAll();
         }
          else if(Player.isi3)
         {
             itm3.GetComponent<Renderer>().material.color = new Color(0f, 1f, 0f);
+            is3 = true;
             CheckAll();
         }
 
@@ -35,7 +37,6 @@ public class parts : MonoBehaviour
 
     public void CheckAll()
     {
-        // is1, is2 and is3 are never set in this class, so this check stays false.
         if(is1 && is2 && is3)
         {
             FinishM();
