@@ -78,5 +78,42 @@ static class World
         return p.Add<Inventroy>("RashodnikIcon", Make("RashodnikIcon", active: false), "BatareyaIcon", Make("BatareyaIcon", active: false), "PlyonkaIcon", Make("PlyonkaIcon", active: false));
     }
 
+    // The guard prefab as the level keeps it, under an inactive holder so that it never wakes.
+    public static EnemyAI GuardPrefab(params object[] fields)
+    {
+        GameObject g = Make("Guard", parent: Make("Prefabs", active: false));
+        g.Add<CapsuleCollider>("isTrigger", true);
+        g.Add<Rigidbody>("isKinematic", true);
+        Make("Sound", parent: g).Add<AudioSource>("clip", Clip(1f), "loop", true);
+        Make("Particles", parent: g).Add<ParticleSystem>();
+        return g.Add<EnemyAI>(fields);
+    }
+
     public static Animator Model(this Inventroy player) => player.GetComponentInChildren<Animator>();
+
+    public static GameObject Camera(Vector3 position, float yaw = 0f)
+    {
+        GameObject cam = Make("Main Camera", position);
+        cam.tag = "MainCamera";
+        cam.transform.SetPositionAndRotation(position, Quaternion.Euler(0f, yaw, 0f));
+        cam.Add<Camera>();
+        return cam;
+    }
+
+    public static void Tap(string key)
+    {
+        Run(Host.FrameTime, key);
+        Run(Host.FrameTime);
+    }
+
+    // What the scripts log while act runs.
+    public static string Log(Action act)
+    {
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try { act(); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
 }
