@@ -14,6 +14,7 @@ static class World
     {
         Host.Reset();
         InputSystem.actions = InputActionAsset.FromJson(File.ReadAllText("InputSystem_Actions.inputactions"));
+        Host.AddNavMeshArea("Restricted");
         for (int i = 0; i < 5; i++) Host.Scenes[i] = () => { };
         Host.Scenes[2] = build;
         Host.Load(2);
