@@ -15,6 +15,8 @@ public class CanvasPromptUI : MonoBehaviour
         // Destroying the previous instance first keeps only one prompt on screen; Destroy on a
         // null reference does nothing.
         Destroy(popUpOld); // Уничтожаем предыдущую подсказку (СТАРОЕ ЗНАЧЕНИЕ)
+        // A PopDown's pending destroy would otherwise take the new prompt half a second later.
+        CancelInvoke("DestroyInstantly");
         
         popUp = Instantiate(prefab, transform.parent); 
         currentTarget = target;

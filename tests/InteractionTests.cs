@@ -59,8 +59,15 @@ public class InteractionTests
 
         far.gameObject.SetActive(false);
         World.Run(Host.FrameTime);
-        InteractionPromptUI last = Prompts().Single();
-        Assert.True(last.GetComponent<Animator>().GetBool("Die"));
+        Assert.True(Prompts().Single().GetComponent<Animator>().GetBool("Die"));
+        World.Run(0.2f);
+        near.gameObject.SetActive(true);
+        World.Run(0.5f);
+        Assert.Equal("Взять", Prompts().Single().promptLabel.text);
+
+        near.gameObject.SetActive(false);
+        World.Run(Host.FrameTime);
+        Assert.True(Prompts().Single().GetComponent<Animator>().GetBool("Die"));
         World.Run(0.45f);
         Assert.Single(Prompts());
         World.Run(0.1f);

@@ -7,6 +7,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
+    public enum FindObjectsSortMode { None, InstanceID }
 
     public class Object
     {
@@ -34,6 +35,9 @@ namespace UnityEngine
 
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive = FindObjectsInactive.Exclude) where T : Object =>
             Host.All<T>(findObjectsInactive == FindObjectsInactive.Include).FirstOrDefault();
+
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
+            Host.All<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
     }
 
     public sealed class GameObject : Object
@@ -147,6 +151,8 @@ namespace UnityEngine
     {
         public void Invoke(string methodName, float time) =>
             Host.timers.Add(new Coroutine { owner = this, method = methodName, due = Host.now + time });
+
+        public void CancelInvoke(string methodName) => Host.timers.RemoveAll(t => t.owner == this && t.method == methodName);
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
