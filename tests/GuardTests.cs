@@ -136,7 +136,7 @@ public class GuardTests
         Spawning(new Vector3(0, 0, -60), () => new object[] { "trajectorySwitchInterval", 1f });
         World.Run(Host.FrameTime);
         EnemyAI first = spawner.CurrentEnemy;
-        Assert.Contains(System.Math.Abs(first.transform.position.x), new[] { 20f });
+        Assert.Equal(20f, System.Math.Abs(first.transform.position.x));
         Assert.Equal(new[] { new Vector3(20, 0, 5), new Vector3(20, 0, -5) }, first.PatrolPoints);
         Assert.False(first.IsOmniscientHunt);
 
