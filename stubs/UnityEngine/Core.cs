@@ -7,7 +7,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -28,7 +28,6 @@ namespace UnityEngine
             if (obj) Host.doomed.Add((obj, Host.now + t));
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Host.Clone(original, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Host.Clone(original, null, (position, rotation));

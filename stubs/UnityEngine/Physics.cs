@@ -98,7 +98,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public float distance;
     }
 
     public static class Physics
@@ -129,22 +128,22 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds;
                 b.extents += Vector3.one * radius;
-                if (Cast(b, origin, direction.normalized, maxDistance, out float d) && n < results.Length)
-                    results[n++] = new RaycastHit { collider = c, distance = d };
+                if (Cast(b, origin, direction.normalized, maxDistance) && n < results.Length)
+                    results[n++] = new RaycastHit { collider = c };
             }
             return n;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
-            Query(layerMask, queryTriggerInteraction).Any(c => Cast(c.bounds, origin, direction.normalized, maxDistance, out _));
+            Query(layerMask, queryTriggerInteraction).Any(c => Cast(c.bounds, origin, direction.normalized, maxDistance));
 
         // The stand-in's queries read the transforms directly, so there is nothing to push.
         public static void SyncTransforms() { }
 
-        static bool Cast(Bounds b, Vector3 o, Vector3 d, float max, out float t)
+        // Whether the ray from o along d meets the box within max.
+        static bool Cast(Bounds b, Vector3 o, Vector3 d, float max)
         {
             float near = 0f, far = max;
-            t = 0f;
             for (int i = 0; i < 3; i++)
             {
                 if (MathF.Abs(d[i]) < 1e-8f)
@@ -157,7 +156,6 @@ namespace UnityEngine
                 far = MathF.Min(far, MathF.Max(t1, t2));
                 if (near > far) return false;
             }
-            t = near;
             return true;
         }
 
