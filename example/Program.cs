@@ -184,8 +184,8 @@ static class Program
         GameObject player = Make("Player");
         player.tag = "Player";
         Add<CharacterController>(player, "center", Vector3.up);
-        Add<AudioSource>(player, "clip", Clip("steps", 0.5f), "loop", true);
-        Add<PlayerController>(player);
+        Add<AudioSource>(player, "clip", Clip("pain", 0.5f), "playOnAwake", false);
+        Add<PlayerController>(player, "footstepAudio", Add<AudioSource>(Make("Steps", parent: player), "clip", Clip("steps", 0.5f), "loop", true));
         Inventroy inv = Add<Inventroy>(player, "RashodnikIcon", Icon("RashodnikIcon"), "BatareyaIcon", Icon("BatareyaIcon"), "PlyonkaIcon", Icon("PlyonkaIcon"));
         PlayerInteractor interactor = Add<PlayerInteractor>(player, "interactableLayer", (LayerMask)(1 << InteractableLayer));
         Add<Animator>(Make("Model", parent: player), "runtimeAnimatorController", Controller(("Blend", AnimatorControllerParameterType.Float),
@@ -276,8 +276,9 @@ static class Program
             "Siren", Add<AudioSource>(Make("Siren", new Vector3(0, 5, 30)), "clip", Clip("siren", 3f), "loop", true),
             "Lights", new[] { Lamp("Lamp1", new Vector3(0, 4, 20)), Lamp("Lamp2", new Vector3(0, 4, 45)) }, "powerfulLights", new[] { Lamp("Floodlight", new Vector3(0, 6, 30)) });
         Use(feeder, "Покормить", Boom(feeder).doSound2, hungry.Feed);
+        Use(Item("FirstAid", new Vector3(-2.5f, 1, -5)), "Подлечиться", inv.Heal);
 
-        // The workshop behind the right wall: its door, and the parts machine with three items.
+        // The workshop behind the right wall: its door, and the parts machine with three items; a part in each area.
         GameObject workshop = Make("Workshop", active: false);
         GameObject door = Item("Door", new Vector3(5.5f, 1, -3));
         doors passage = Add<doors>(door, "player", player, "way1", Make("Way1", new Vector3(4, 0, -3)).transform,
@@ -287,6 +288,14 @@ static class Program
         GameObject machine = Item("Machine", new Vector3(12, 1, -3), workshop);
         GameObject Part(int i) => Add<MeshRenderer>(Make("Part" + i, new Vector3(13.5f, 1, -5 + i), workshop)).gameObject;
         Use(machine, "Установить деталь", Add<parts>(machine, "Player", inv, "itm1", Part(1), "itm2", Part(2), "itm3", Part(3)).Install);
+        void PartPickup(string name, Vector3 at, UnityAction get, GameObject parent = null)
+        {
+            GameObject go = Item(name, at, parent);
+            Use(go, "Взять деталь", get, () => go.SetActive(false));
+        }
+        PartPickup("PartPickup1", new Vector3(2.5f, 1, -5), inv.GetIsi1);
+        PartPickup("PartPickup2", new Vector3(10, 1, -5), inv.GetIsi2, workshop);
+        PartPickup("PartPickup3", new Vector3(-15, 1, 50), inv.GetIsi3);
     }
 
     // ---- the screen ----
@@ -342,7 +351,7 @@ static class Program
         Animator model = inv.GetComponentInChildren<Animator>();
         string triggers = string.Join(" ", new[] { "collect", "pain" }.Where(model.GetBool));
         foreach (string t in new[] { "collect", "pain" }) model.ResetTrigger(t);
-        AudioSource steps = inv.GetComponent<AudioSource>();
+        AudioSource steps = pc.footstepAudio;
         Console.WriteLine($"player {inv.transform.position}  speed {pc.HorizontalSpeed:F2}  blend {model.GetFloat(Animator.StringToHash("Blend")):F2}" +
             $"{(pc.IsGrounded ? "  grounded" : "")}{(triggers.Length > 0 ? "  animation: " + triggers : "")}" +
             $"  steps {(steps.isPlaying ? $"playing volume {steps.volume:F2} pitch {steps.pitch:F2}" : "silent")}");
@@ -380,7 +389,7 @@ static class Program
         CombinationLock codeLock = Object.FindFirstObjectByType<CombinationLock>();
         int selected = Array.FindIndex(codeLock.wheelTexts, t => t.color.Equals(codeLock.selectedWheelColor)) + 1;
         Console.WriteLine($"lock {(codeLock.IsLockOpen ? $"open {string.Join(" ", codeLock.wheelTexts.Select(t => t.text))} wheel {selected}" : "closed")}" +
-            $"{(codeLock.IsSolved ? "  solved" : "")}  items: {(inv.HasRashodnik ? "supply " : "")}{(inv.HasBatareya ? "battery " : "")}{(inv.Hasplyonka ? "film" : "")}");
+            $"{(codeLock.IsSolved ? "  solved" : "")}  items: {(inv.HasRashodnik ? "supply " : "")}{(inv.HasBatareya ? "battery " : "")}{(inv.Hasplyonka ? "film " : "")}{(inv.isi1 ? "part1 " : "")}{(inv.isi2 ? "part2 " : "")}{(inv.isi3 ? "part3" : "")}");
 
         parts machine = Object.FindFirstObjectByType<parts>(FindObjectsInactive.Include);
         Console.WriteLine("parts: " + string.Join(", ", new[] { machine.itm1, machine.itm2, machine.itm3 }.Select(i => $"{i.name} {i.GetComponent<Renderer>().material.color}")));

@@ -46,6 +46,30 @@ public class Inventroy : MonoBehaviour
         }
        
     }
+    public void GetIsi1()
+    {
+        if(isi1 == false)
+        {
+            isi1 = true;
+            gameObject.GetComponent<PlayerController>().TriggerAnimation("collect");
+        }
+    }
+    public void GetIsi2()
+    {
+        if(isi2 == false)
+        {
+            isi2 = true;
+            gameObject.GetComponent<PlayerController>().TriggerAnimation("collect");
+        }
+    }
+    public void GetIsi3()
+    {
+        if(isi3 == false)
+        {
+            isi3 = true;
+            gameObject.GetComponent<PlayerController>().TriggerAnimation("collect");
+        }
+    }
     public void UseRashodnik()
     {
         RashodnikIcon.SetActive(false);

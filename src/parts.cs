@@ -18,18 +18,21 @@ public class parts : MonoBehaviour
         {
             itm1.GetComponent<Renderer>().material.color = new Color(0f, 1f, 0f);
             is1 = true;
+            Player.isi1 = false;
             CheckAll();
         }
          else if(Player.isi2)
         {
             itm2.GetComponent<Renderer>().material.color = new Color(0f, 1f, 0f);
             is2 = true;
+            Player.isi2 = false;
             CheckAll();
         }
          else if(Player.isi3)
         {
             itm3.GetComponent<Renderer>().material.color = new Color(0f, 1f, 0f);
             is3 = true;
+            Player.isi3 = false;
             CheckAll();
         }
 

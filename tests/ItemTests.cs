@@ -130,21 +130,27 @@ public class ItemTests
     }
 
     [Fact]
-    public void InstallingTheThreePartsColoursThemAndFinishesTheLevel()
+    public void EachInstallFitsOneHeldPartAndTheThirdFinishesTheLevel()
     {
         parts machine = null;
-        Level(() => machine = World.Make("Machine").Add<parts>("Player", player,
-            "itm1", World.Solid("I1", Vector3.zero, Vector3.one), "itm2", World.Solid("I2", Vector3.zero, Vector3.one), "itm3", World.Solid("I3", Vector3.zero, Vector3.one)));
-        var green = new Color(0f, 1f, 0f);
-        foreach (var (flag, item) in new[] { ("isi1", machine.itm1), ("isi2", machine.itm2), ("isi3", machine.itm3) })
+        InteractableObject[] pickups = null;
+        Level(() =>
+        {
+            machine = World.Make("Machine").Add<parts>("Player", player,
+                "itm1", World.Solid("I1", Vector3.zero, Vector3.one), "itm2", World.Solid("I2", Vector3.zero, Vector3.one), "itm3", World.Solid("I3", Vector3.zero, Vector3.one));
+            pickups = new UnityEngine.Events.UnityAction[] { player.GetIsi1, player.GetIsi2, player.GetIsi3 }
+                .Select(get => World.Make("Part").Add<InteractableObject>("onInteract", World.Calls(get))).ToArray();
+        });
+        foreach (InteractableObject pickup in pickups) pickup.Interact(player.gameObject);
+        Assert.True(player.isi1 && player.isi2 && player.isi3);
+        foreach (GameObject item in new[] { machine.itm1, machine.itm2, machine.itm3 })
         {
             Assert.Equal(2, World.Scene);
-            player.isi1 = player.isi2 = player.isi3 = false;
-            Host.Set(player, flag, true);
             machine.Install();
-            Assert.Equal(green, item.GetComponent<Renderer>().material.color);
+            Assert.Equal(new Color(0f, 1f, 0f), item.GetComponent<Renderer>().material.color);
             World.Run(0.02f);
         }
+        Assert.False(player.isi1 || player.isi2 || player.isi3);
         Assert.Equal(4, World.Scene);
     }
 }
