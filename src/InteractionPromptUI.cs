@@ -39,7 +39,7 @@ public class InteractionPromptUI : MonoBehaviour
     public void PopUp(IInteractable target)
     {
         
-        if (Instantiate(prefab, transform.parent).gameObject.GetComponent<CanvasGroup>() != null)
+        if (canvasGroup != null)
         {
             canvasGroup.alpha = 1f;
         }

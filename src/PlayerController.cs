@@ -187,15 +187,16 @@ public class PlayerController : MonoBehaviour
             if (parameters[i].type == AnimatorControllerParameterType.Float)
             {
                 int h = parameters[i].nameHash;
-                // Exact name or either common default wins; otherwise any Float parameter is used.
-                if (h == targetHash || h == movebHash || h == bleHash)
+                // The exact name wins, then the first common default; otherwise any Float parameter is used.
+                if (h == targetHash || (!hasValidMoveParam && (h == movebHash || h == bleHash)))
                 {
                     activeMoveParamHash = h;
                     hasValidMoveParam = true;
-                    return;
+                    if (h == targetHash) return;
                 }
             }
         }
+        if (hasValidMoveParam) return;
 
         for (int i = 0; i < parameters.Length; i++)
         {
