@@ -128,7 +128,7 @@ public class InteractionTests
         World.Tap("enter");
         Assert.True(lockUI.IsSolved && !lockUI.IsLockOpen && !lockUI.lockPanelUI.activeSelf);
         Assert.All(control, c => Assert.True(c.enabled));
-        Assert.True(result.RealBat.activeSelf && !result.Chain.activeSelf);
+        Assert.True(result.RealBat.activeSelf && !result.Chain.activeSelf && !result.fakeBat.activeSelf);
         lockUI.OpenLock();
         Assert.False(lockUI.IsLockOpen || lockUI.lockPanelUI.activeSelf);
     }

@@ -107,16 +107,6 @@ public class ItemTests
     }
 
     [Fact]
-    public void SolvedCodeSwapsTheFakeBatteryForTheRealOne()
-    {
-        codeResult result = null;
-        World.Build(() => result = World.Make("Result").Add<codeResult>("Chain", World.Make("Chain"), "fakeBat", World.Make("Fake"), "RealBat", World.Make("Real", active: false)));
-        result.Succ();
-        Assert.False(result.Chain.activeSelf || result.fakeBat.activeSelf);
-        Assert.True(result.RealBat.activeSelf);
-    }
-
-    [Fact]
     public void ProjectorShowsItsPictureOnlyWithTheFilm()
     {
         crazyPlyonka projector = null;
