@@ -482,8 +482,8 @@ public class EnemyAI : MonoBehaviour
         // Fraction of the way from back edge to front edge. With defaults, minZ = -1.5 and maxZ =
         // 12.5, so a player at z = 5.5 gives t = 7 / 14 = 0.5 and a half-width halfway between 1.5
         // and 6, i.e. 3.75.
-        float tRight = (localPos.z - minZ) / zRange;
-        float currentHalfWidth = Mathf.Lerp(nearHalfWidth, farHalfWidth, tRight);
+        float t = (localPos.z - minZ) / zRange;
+        float currentHalfWidth = Mathf.Lerp(nearHalfWidth, farHalfWidth, t);
 
         if (Mathf.Abs(localPos.x) > currentHalfWidth) return false;
 

@@ -183,13 +183,13 @@ public class Hungry : MonoBehaviour
 
     public void Feed()
     {
-        Inventroy temp = player.GetComponent<Inventroy>();
+        Inventroy inventory = player.GetComponent<Inventroy>();
 
         // Feeding needs a supply; it consumes it, refills hunger to 100 and cancels hunt mode and
         // red lights.
-        if(temp.HasRashodnik)
+        if(inventory.HasRashodnik)
         {
-            temp.UseRashodnik();
+            inventory.UseRashodnik();
             Hunger = 100f;
             slider.value = Hunger;
             RestoreDefaultLights();

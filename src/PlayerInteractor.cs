@@ -105,9 +105,9 @@ public class PlayerInteractor : MonoBehaviour
 
             // Calculate physical distance component (0.0 to 1.0)
             Vector3 targetPos = c.bounds.center;
-            float distDist = Vector3.Distance(origin, targetPos);
+            float distance = Vector3.Distance(origin, targetPos);
             // For example, at 1.25 of the 2.5 radius distScore is 0.5.
-            float distScore = Mathf.Clamp01(distDist / detectionRadius);
+            float distScore = Mathf.Clamp01(distance / detectionRadius);
 
             // Calculate camera angle component (0.0 to 1.0)
             float angleScore = 0f;
