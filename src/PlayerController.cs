@@ -178,8 +178,8 @@ public class PlayerController : MonoBehaviour
         if (animator == null || animator.runtimeAnimatorController == null) return;
 
         int targetHash = Animator.StringToHash(moveParameterName);
-        int movebHash = Animator.StringToHash("MoveBlend");
-        int bleHash = Animator.StringToHash("Blend");
+        int moveBlendHash = Animator.StringToHash("MoveBlend");
+        int blendHash = Animator.StringToHash("Blend");
 
         AnimatorControllerParameter[] parameters = animator.parameters;
         for (int i = 0; i < parameters.Length; i++)
@@ -188,7 +188,7 @@ public class PlayerController : MonoBehaviour
             {
                 int h = parameters[i].nameHash;
                 // The exact name wins, then the first common default; otherwise any Float parameter is used.
-                if (h == targetHash || (!hasValidMoveParam && (h == movebHash || h == bleHash)))
+                if (h == targetHash || (!hasValidMoveParam && (h == moveBlendHash || h == blendHash)))
                 {
                     activeMoveParamHash = h;
                     hasValidMoveParam = true;
@@ -245,13 +245,12 @@ public class PlayerController : MonoBehaviour
         // Frame-rate independent exponential smoothing: with sharpness 15 at 60 fps each frame
         // covers about 22% of the gap.
         smoothedInput = Vector2.Lerp(smoothedInput, rawInput, 1f - Mathf.Exp(-inputSharpness * dt));
-        Vector2 input = smoothedInput;
 
         IsSlowingDown = slowDown != null && slowDown.IsPressed();
         // SlowDown takes precedence over Sprint when both are held.
         IsSprinting = !IsSlowingDown && sprint != null && sprint.IsPressed();
 
-        HandleHorizontal(input, dt);
+        HandleHorizontal(smoothedInput, dt);
         HandleGravity(dt);
         controller.Move(Velocity * dt);
 
